@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Threading.Tasks;
 
 using UnityEngine;
@@ -113,9 +112,9 @@ public class App : MonoBehaviour
     {
         OverlayManager.Instance.HideDrop();
         double v = await UpdateService.CheckAppUpdate(ID);
-        if (v != -1d)
+        if (v == -1d)
         {
-            iDManagerController.Instance.CreateContinueDialog("Check for Updates", Title.text + " is up to date", null);
+            iDManagerController.Instance.CreateContinueDialog("Check for Updates", Title.text + " is up to date", iDManagerController.Instance.CloseDialog);
         }
         else
         {

@@ -6,7 +6,6 @@ using iDConsole.Core.Services;
 using iDConsole.Core.Models;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using iDConsole.Core.Services.APIServices.Interfaces;
 using iDConsole.Core.Helpers;
 using System;
 using System.Threading.Tasks;

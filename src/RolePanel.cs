@@ -1,6 +1,5 @@
 using iDConsole.Core.Helpers;
 using iDConsole.Core.Models;
-using iDConsole.Core.Services.APIServices.Interfaces;
 using iDConsole.Core.Services;
 using System;
 using UnityEngine;
@@ -15,6 +14,7 @@ public class RolePanel : MonoBehaviour
 
     public static Role role { get; protected set; } = Role.Student;
     protected Organization org;
+    protected List<Role> roles;
 
     [SerializeField] protected TextMeshProUGUI PanelTitle = null;
     [SerializeField] protected TextMeshProUGUI ErrorText = null;
@@ -34,26 +34,25 @@ public class RolePanel : MonoBehaviour
 
     protected void SetupDropdown() {
         org = OrganizationPanel.organizations[OrganizationPanel.selectedOrg];
-        if (org.Roles.Count > 1) {
-            RoleDrop.options.Add(new TMP_Dropdown.OptionData("Role"));
-        }
-        foreach (Role role in org.Roles)
-        {
-            if (role != Role.DepartmentAdministrator && 
+        roles = org.Roles.FindAll(role => role != Role.DepartmentAdministrator && 
                 role != Role.Administrator && 
                 role != Role.LorrolioAdmin && 
-                role != Role.LorrolioSales) {
-                RoleDrop.options.Add(new TMP_Dropdown.OptionData(ADBAPI.ConvertRoleString(role)));
-            }
+                role != Role.LorrolioSales);
+        if (roles.Count > 1) {
+            RoleDrop.options.Add(new TMP_Dropdown.OptionData("Role"));
+        }
+        foreach (Role role in roles)
+        {
+            RoleDrop.options.Add(new TMP_Dropdown.OptionData(ADBAPI.ConvertRoleString(role)));
         }
         RoleDrop.value = 0;
     }
 
     private int RoleDropTestSelection() {
-        if (RoleDrop.value == 0 && org.Roles.Count > 1) {
+        if (RoleDrop.value == 0 && roles.Count > 1) {
             return -1;
         }
-        if (org.Roles.Count <= 1) {
+        if (roles.Count <= 1) {
             return RoleDrop.value;
         }
         else {
@@ -65,7 +64,7 @@ public class RolePanel : MonoBehaviour
     public void Submit() {
         int sel = RoleDropTestSelection();
         if (sel >= 0) {
-            role = org.Roles[sel];
+            role = roles[sel];
             Singleton<iDManagerController>.Instance.ShowDialog(NextPanel);
         }
         else {

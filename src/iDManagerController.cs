@@ -3,8 +3,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 
-using DG.Tweening;
-using NativeFilePickerNamespace;
 
 using iDConsole.Core.Services;
 
