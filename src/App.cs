@@ -134,8 +134,8 @@ public class App : MonoBehaviour
         iDManagerController.Instance.CreateConfirmDialog("Uninstall " + Title.text, "You are about to Uninstall " + Title.text + ", this will remove all local data, any cloud data will not be affected. would you like to continue?",
             () =>
             {
-                ConfirmUninstall();
                 iDManagerController.Instance.CloseDialog();
+                ConfirmUninstall();
             },
             iDManagerController.Instance.CloseDialog);
     }
