@@ -60,7 +60,6 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => comps.OfType<T>().FirstOrDefault();
-        public T[] GetComponents<T>() => comps.OfType<T>().ToArray();
     }
 
     public class Component : Object
@@ -91,7 +90,6 @@ namespace UnityEngine
         public Vector3 localPosition;
         public Vector3 localScale = Vector3.one;
 
-        public Transform parent { get => p; set => SetParent(value); }
         public int childCount => kids.Count;
         Vector3 Origin => p == null ? Vector3.zero : p.position;
         public Vector3 position { get => Origin + localPosition; set => localPosition = value - Origin; }
