@@ -149,13 +149,18 @@ public abstract class Harness : IDisposable
         Do("click Submit");
     }
 
-    protected void Install()
+    protected void ShowAvailable(bool remember = false)
     {
         Start();
-        SignIn();
+        SignIn(remember: remember);
         UntilShown("Installed Apps");
         Do("click Available");
         UntilShown("\"INSTALL\"");
+    }
+
+    protected void Install(bool remember = false)
+    {
+        ShowAvailable(remember);
         Do("click INSTALL", "click Yes");
         UntilShown("\"OPEN\"");
     }

@@ -179,11 +179,7 @@ public class JobTests : Harness
     [Fact]
     public void MoreInfo()
     {
-        Start();
-        SignIn();
-        UntilShown("Installed Apps");
-        Do("click Available");
-        UntilShown("\"INSTALL\"");
+        ShowAvailable();
         Do("click Option", "click More Info");
         Assert.True(Logged("Getting info for : atlas"));
     }
@@ -191,14 +187,8 @@ public class JobTests : Harness
     [Fact]
     public void AutoUpdate()
     {
-        Start();
-        SignIn(remember: true);
-        UntilShown("Installed Apps");
+        Install(remember: true);
         Do("click AutoUpdate");
-        Do("click Available");
-        UntilShown("\"INSTALL\"");
-        Do("click INSTALL", "click Yes");
-        UntilShown("\"OPEN\"");
         string version = Path.Combine(Data, "Apps", "atlas", "version.txt");
         File.WriteAllText(version, "0.1");
         Start();
@@ -352,11 +342,7 @@ public class JobTests : Harness
     [Fact]
     public void DropMenuItemsRunAndClose()
     {
-        Start();
-        SignIn();
-        UntilShown("Installed Apps");
-        Do("click Available");
-        UntilShown("\"INSTALL\"");
+        ShowAvailable();
         Do("click Option");
         Assert.Contains("\"More Info\"", Show());
         Do("click Install");
