@@ -158,7 +158,7 @@ public class App : MonoBehaviour
         FileIO.RunApp(ID);
     }
 
-    private async Task UpdateInstallProduct(bool waitForFinish = false)
+    private async Task UpdateInstallProduct(bool waitForFinish = true)
     {
         Logo.gameObject.SetActive(false);
         InProgress.gameObject.SetActive(true);

@@ -162,7 +162,8 @@ public abstract class Harness : IDisposable
     {
         ShowAvailable(remember);
         Do("click INSTALL", "click Yes");
-        UntilShown("\"OPEN\"");
+        UntilShown("atlas Up to Date");
+        Do("click OK");
     }
 
     protected static GameObject Find(string path) => path.Split('/').Aggregate(SceneHost.Roots.First().transform, (t, name) => t.Find(name)).gameObject;

@@ -169,7 +169,7 @@ public class JobTests : Harness
         Do("click OK", "click Available");
         UntilShown("\"INSTALL\"");
         Do("click INSTALL", "click Yes");
-        UntilShown("\"OPEN\"");
+        UntilShown("atlas Up to Date");
         Directory.Delete(folder, true);
         File.WriteAllText(folder, "");
         Do("click Option", "click Uninstall", "click Yes");
