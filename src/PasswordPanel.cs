@@ -35,6 +35,10 @@ public class PasswordPanel : MonoBehaviour
         passInput.Select();
     }
 
+    private void OnDestroy() {
+        IdentitiyServicer.onLogInFail -= FlashError;
+    }
+
     public void Submit() {
         if (!testingLogin) {
             testingLogin = true;

@@ -55,10 +55,14 @@ public class JobTests : Harness
     public void WrongPassword()
     {
         Start();
+        Do("type Email ada@northhigh.example", "click Submit");
+        UntilShown("Enter Password");
+        Do("click Back");
         SignIn(password: "wrong");
         Do("wait 1");
         Assert.Contains("Log In", Show());
         Assert.DoesNotContain("Installed Apps", Show());
+        Assert.False(Logged("Coroutine couldn't be started"));
     }
 
     [Fact]
