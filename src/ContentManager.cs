@@ -13,11 +13,9 @@ public class ContentManager : Singleton<ContentManager>
     private Transform ContentWindow;
     private GameObject CurrentContent;
 
-    // Start is called before the first frame update
-    void Start()
+    // Subscribed on each enable, as OnDisable removes it.
+    void OnEnable()
     {
-        // Subscribed only in Start but removed in OnDisable, so after a disable and enable cycle
-        // it stays unsubscribed.
         iDManagerController.onModeChanged += ParseMode;
     }
 
@@ -45,6 +43,7 @@ public class ContentManager : Singleton<ContentManager>
                 ClearContent();
                 break;
         }
+        lastMode = mode;
     }
 
     private void NavigateToApps()

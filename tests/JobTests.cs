@@ -116,6 +116,8 @@ public class JobTests : Harness
     public void AppsList()
     {
         Start();
+        Find("ContentManager").SetActive(false);
+        Find("ContentManager").SetActive(true);
         SignIn();
         UntilShown("You do not have any");
         Do("click Available");
