@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using TMPro;
 using iDConsole.Core.Services;
@@ -137,12 +138,12 @@ public class Apps : MonoBehaviour
 
     private void ClearStack(Transform Stack)
     {
-        foreach (Transform child in Stack)
+        foreach (Transform child in Stack.Cast<Transform>().ToList())
         {
             if (child != Stack)
             {
                 // DestroyImmediate is used so childCount drops right away for the empty check in
-                // PopulateApps.
+                // PopulateApps; the loop runs over a copy, as the live list shrinks with each one.
                 DestroyImmediate(child.gameObject);
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 
 public class DropMenu : MonoBehaviour
@@ -8,7 +9,7 @@ public class DropMenu : MonoBehaviour
 
     public void ClearItems()
     {
-        foreach (Transform child in transform)
+        foreach (Transform child in transform.Cast<Transform>().ToList())
         {
             if (child.GetComponent<MenuItem>())
             {

@@ -123,6 +123,8 @@ public class JobTests : Harness
         Do("click Available");
         UntilShown("\"botany\"");
         Assert.Contains("\"atlas\"", Show());
+        Do("click Installed");
+        Assert.DoesNotContain("\"botany\"", Show());
         Directory.CreateDirectory(Path.Combine(Data, "Apps", "atlas"));
         Directory.CreateDirectory(Path.Combine(Data, "Apps", "botany"));
         Start();

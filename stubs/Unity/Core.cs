@@ -104,7 +104,12 @@ namespace UnityEngine
 
         public Transform Find(string name) => kids.Find(k => k.name == name);
         public Transform GetChild(int index) => kids[index];
-        public IEnumerator GetEnumerator() => kids.ToArray().GetEnumerator();
+        // By index, as Unity's: a child removed during the loop shifts the ones after it.
+        public IEnumerator GetEnumerator()
+        {
+            for (int i = 0; i < kids.Count; i++)
+                yield return kids[i];
+        }
     }
 
     public class RectTransform : Transform
