@@ -280,6 +280,10 @@ public class JobTests : Harness
         Assert.Equal(0f, drop.transform.Find("Dropdown List").GetComponent<ScrollRect>().verticalNormalizedPosition);
         drop.GetComponent<DropDownNav>().DynamicSet(2);
         Assert.Contains("[dropdown] \"North High Sports\"", Show());
+        drop.GetComponent<DropDownNav>().Hide();
+        drop.GetComponent<DropDownNav>().options.RemoveAt(2);
+        Do("select Organization 0", "click Organization");
+        Assert.InRange(drop.transform.Find("Dropdown List").GetComponent<ScrollRect>().verticalNormalizedPosition, 0f, 1f);
     }
 
     [Fact]
