@@ -6,6 +6,8 @@ using Amazon.S3.Model;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
 using UnityEngine;
 using iDConsole.Core.Models;
 using iDConsole.Core.Helpers;
@@ -74,6 +76,7 @@ namespace iDConsole.Core.Services
 				};
 				ListObjectsV2Response response = null;
 				string exception = "";
+				Task checks = null;
 				Client.ListObjectsV2Async(request, (responseObject) =>
 				{
 					response = responseObject.Response;
@@ -81,7 +84,7 @@ namespace iDConsole.Core.Services
 
 					if (response != null && response.S3Objects != null)
 					{
-						response.CommonPrefixes.ForEach(async o =>
+						checks = Task.WhenAll(response.CommonPrefixes.Select(async o =>
 						{
 							// Turns a prefix such as "iD/Forest/" into the pack name "Forest".
 							string pack = o.Replace(prefix, "");
@@ -112,14 +115,14 @@ namespace iDConsole.Core.Services
 									list.Add(pack);
 								}, null);
 							}
-						});
+						}));
 					}
 				});
 
 
-				// Exits once the SDK callback sets either value; yielding null waits one frame per
-				// pass.
-				while (response == null && exception == "")
+				// Exits once the SDK callback sets either value and every pack's check has answered;
+				// yielding null waits one frame per pass.
+				while ((response == null && exception == "") || (checks != null && !checks.IsCompleted))
 				{
 					Debug.Log("Waiting for response");
 					yield return null;
