@@ -30,6 +30,11 @@ public class MenuBarManager : MonoBehaviour
         iDManagerController.onModeChanged += UpdateButtons;
     }
 
+    private void OnDestroy()
+    {
+        iDManagerController.onModeChanged -= UpdateButtons;
+    }
+
     private void UpdateButtons(iDManagerController.CurrentMode mode)
     {
         if (mode == iDManagerController.CurrentMode.Login)
