@@ -73,8 +73,7 @@ public class App : MonoBehaviour
     public async void RunProduct()
     {
         OverlayManager.Instance.HideDrop();
-        double v = await UpdateService.CheckAppUpdate(ID);
-        if (v == -1d)
+        if (await UpdateService.CheckAppUpdate(ID) == -1d)
         {
             StartProgram();
         }
@@ -111,8 +110,7 @@ public class App : MonoBehaviour
     public async void CheckUpdate()
     {
         OverlayManager.Instance.HideDrop();
-        double v = await UpdateService.CheckAppUpdate(ID);
-        if (v == -1d)
+        if (await UpdateService.CheckAppUpdate(ID) == -1d)
         {
             iDManagerController.Instance.CreateContinueDialog("Check for Updates", Title.text + " is up to date", iDManagerController.Instance.CloseDialog);
         }
@@ -142,8 +140,7 @@ public class App : MonoBehaviour
 
     public void ConfirmUninstall()
     {
-        bool u = UpdateService.UninstallSoftware(ID);
-        if (u)
+        if (UpdateService.UninstallSoftware(ID))
         {
             iDManagerController.Instance.CreateContinueDialog(Title.text + " Uninstalled", Title.text + " has successfully been uninstalled. To reinstall, please visit the Available Apps tab.", iDManagerController.Instance.CloseDialog);
         }
