@@ -28,7 +28,7 @@ public class DropDownNav : TMP_Dropdown
             // Scrolls the opened list so the selected item sits near the top, where 1 is the top.
             // A list that fits on one page has nothing to scroll.
             // For example, 20 options, value 5 and 5 per page give (20-5-5)/(20-5), about 0.67.
-            transform.Find("Dropdown List").GetComponent<ScrollRect>().verticalNormalizedPosition = (float)((options.Count - value - itemPerPage) * 60) / (float)((options.Count - itemPerPage) * 60);
+            transform.Find("Dropdown List").GetComponent<ScrollRect>().verticalNormalizedPosition = (options.Count - value - itemPerPage) * itemHeight / ((options.Count - itemPerPage) * itemHeight);
             Canvas.ForceUpdateCanvases();
         }
     }
