@@ -14,8 +14,8 @@ public class Apps : MonoBehaviour
     /// <summary>
     /// Label colours as 0 to 1 components built from 0 to 255 values.
     /// </summary>
-    Color LitHex = new Color(19f / 255f, 166f / 255f, 251f / 255f, 1f);
-    Color UnlitHex = new Color(118f / 255f, 118f / 255f, 118f / 255f, 1f);
+    Color LitColor = new Color(19f / 255f, 166f / 255f, 251f / 255f, 1f);
+    Color UnlitColor = new Color(118f / 255f, 118f / 255f, 118f / 255f, 1f);
     private bool showingInstalled = true;
     private int sliderIndex = 0;
     [SerializeField]
@@ -125,15 +125,15 @@ public class Apps : MonoBehaviour
         if (AvailableTab != tab)
         {
             AvailableTab.TabVisible(false, false);
-            AvailableText.color = UnlitHex;
+            AvailableText.color = UnlitColor;
         }
         else if (InstalledTab != tab)
         {
             InstalledTab.TabVisible(false, false);
-            InstalledText.color = UnlitHex;
+            InstalledText.color = UnlitColor;
         }
         tab.TabVisible(true, false);
-        text.color = LitHex;
+        text.color = LitColor;
     }
 
     private void ClearStack(Transform Stack)
