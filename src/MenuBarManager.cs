@@ -112,11 +112,11 @@ public class MenuBarManager : MonoBehaviour
         OverlayManager.Instance.menu.SetWidth(140);
 
         GameObject userInfo = OverlayManager.Instance.menu.AddItem(IdentitiyServicer.user.DisplayName, null, infoPrefab);
-        InfoMenuItem infomMenuItem = userInfo.GetComponent<InfoMenuItem>();
+        InfoMenuItem infoMenuItem = userInfo.GetComponent<InfoMenuItem>();
 
-        if (infomMenuItem)
+        if (infoMenuItem)
         {
-            infomMenuItem.SetContent(IdentitiyServicer.user.DisplayName, ADBAPI.ConvertRoleString(IdentitiyServicer.user.role), null);
+            infoMenuItem.SetContent(IdentitiyServicer.user.DisplayName, ADBAPI.ConvertRoleString(IdentitiyServicer.user.role), null);
         }
 
         GameObject go = OverlayManager.Instance.menu.AddItem("Run on Startup", null, checkPrefab);
